@@ -12,8 +12,8 @@ namespace Process
 		{
 			Process_Messenger obj = new Process_Messenger();
 
-			// Result is discarded; the program exits after this call.
 			string output = obj.Xmlencoder("hi sam","localhost","2025");
+			Console.WriteLine(output);
 		}
 	}
 }

@@ -11,6 +11,7 @@ namespace ExecuteCommLib{
       {
         System.Console.WriteLine("Enter the listening port");
         Execute e=new Execute();
+        e.R.SetupServer(Console.ReadLine());
         System.Console.WriteLine("Pls enter yur dest port");
         string p=Console.ReadLine();
         // The listener runs on a foreground thread, so the process keeps running after Main
@@ -23,35 +24,42 @@ namespace ExecuteCommLib{
         if(msg_type=="file"){
           System.Console.WriteLine("Enter the filename");
           CommLib.FileEncoder fe=new CommLib.FileEncoder();
-          string str_file=fe.ReadFile(System.Console.ReadLine());
+          string filename=System.Console.ReadLine();
+          string str_file=fe.ReadFile(filename);
         
-         // The header is host, then port, then payload, split by colons, so the payload itself may
-         // contain colons.
-         string hdrmsg="localhost:"+p +":"+str_file;
+         // The destination host and port travel as attributes of the msg element, so the payload
+         // is free to hold any text.
+         string hdrmsg=new Process.Process_Messenger().FileXmlencoder(str_file,"localhost",p,filename);
           CommLib.Sender S=new CommLib.Sender();
           S.EnqSendQ(hdrmsg);
+          S.StartSendingThread();
           
         }
          if(msg_type=="message"){
            System.Console.WriteLine("enter the message");
           string str_file=Console.ReadLine();
         
-         string hdrmsg="localhost:"+p +":"+str_file;
+         string hdrmsg=new Process.Process_Messenger().Xmlencoder(str_file,"localhost",p);
           CommLib.Sender S=new CommLib.Sender();
           S.EnqSendQ(hdrmsg);
+          S.StartSendingThread();
         }
       }
   public void print()
   {
-    // This loop never exits, and each received message goes to the same file path, so the file
-    // holds whatever WriteFile leaves after the latest message.
+    // This loop never exits. It prints each received message, and the body of each file message
+    // goes to the same file path, so the file holds the latest file received.
     while(true)
     {
     var x=R.Extractqueue();
     var file_path="C:\\demo\\test.txt";
     System.Console.WriteLine(x);
+    System.Xml.XmlDocument doc=new System.Xml.XmlDocument();
+    doc.LoadXml(x);
+    if(doc.DocumentElement.HasAttribute("filename")){
     CommLib.FileEncoder fe=new CommLib.FileEncoder();
-          fe.WriteFile(file_path,x);
+          fe.WriteFile(file_path,doc.DocumentElement.InnerText);
+    }
     
     }
 
