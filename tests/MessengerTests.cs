@@ -71,9 +71,12 @@ namespace Tests
                 WaitFor(() => !m.Visible);
                 Form browser = Application.OpenForms["HelpForm"];
                 TreeView tree = (TreeView)Find(browser, "TreeDis");
-                Assert.Equal(new[] { sub, share }, new[] { tree.Nodes[0].Text, tree.Nodes[1].Text });
-                Assert.Equal("sent.bin", tree.Nodes[1].Nodes[0].Text);
-                tree.SelectedNode = tree.Nodes[0].Nodes[0];
+                // The folders come from a Hashtable, so their order is not fixed.
+                TreeNode subNode = tree.Nodes[0].Text == sub ? tree.Nodes[0] : tree.Nodes[1];
+                TreeNode shareNode = tree.Nodes[0].Text == sub ? tree.Nodes[1] : tree.Nodes[0];
+                Assert.Equal(new[] { sub, "b.txt", share, "sent.bin" },
+                    new[] { subNode.Text, subNode.Nodes[0].Text, shareNode.Text, shareNode.Nodes[0].Text });
+                tree.SelectedNode = subNode.Nodes[0];
                 Click(browser, "button_Ok");
                 Assert.True(m.Visible);
                 Assert.Equal(sub + "\\b.txt", Find(m, "textBox_RequestFile").Text);
