@@ -355,7 +355,6 @@ namespace UI
       doc.XmlResolver = null;
       doc.LoadXml(msg);
       XmlElement ele = doc.DocumentElement;
-      string[] requester = ele.InnerText.Split(':');
       if (ele.HasAttribute("Message"))
         Log(ele.InnerText);
       else if (ele.HasAttribute("filename"))
@@ -367,12 +366,14 @@ namespace UI
       }
       else if (ele.HasAttribute("RemotePath"))
       {
+        string[] requester = ele.InnerText.Split(':');
         Navigate nav = new Navigate();
         nav.go(ele.GetAttribute("RemotePath"));
         messageSender.EnqSendQ(encoder.RemoteListBack(nav.extractxml(), requester[0], requester[1], textBox_MyIP.Text, textBox_MyPort.Text));
       }
       else if (ele.HasAttribute("RemotefileRequest"))
       {
+        string[] requester = ele.InnerText.Split(':');
         string file = ele.GetAttribute("RemotefileRequest");
         messageSender.EnqSendQ(encoder.FileXmlencoder(new FileEncoder().ReadFile(file), requester[0], requester[1], file));
       }
