@@ -1,3 +1,4 @@
+using System;
 using System.IO;
 using System.Threading;
 using CommLib;
@@ -40,7 +41,11 @@ namespace Tests
 
             Assert.Equal("", fe.ReadFile(Path.Combine(dir, "missing.bin")));
             Assert.False(fe.WriteFile(Path.Combine(dir, "no", "out.bin"), encoded));
-            Assert.False(fe.WriteFile(Path.Combine(dir, "null.bin"), null));
+            // A missing or undecodable body leaves the file that is there as it was.
+            Assert.False(fe.WriteFile(Path.Combine(dir, "out.bin"), null));
+            Assert.Equal(data, File.ReadAllBytes(Path.Combine(dir, "out.bin")));
+            Assert.Throws<FormatException>(() => fe.WriteFile(Path.Combine(dir, "out.bin"), "not base64!"));
+            Assert.Equal(data, File.ReadAllBytes(Path.Combine(dir, "out.bin")));
         }
     }
 }

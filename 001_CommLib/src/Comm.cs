@@ -423,9 +423,9 @@ namespace CommLib
      public bool WriteFile(String fileName, String EncodedBinary)
      {
       bool result = false;
-      if(OpenForWrite(fileName) && EncodedBinary != null)
+      byte[] DecodedBinary = EncodedBinary == null ? null : Convert.FromBase64String(EncodedBinary);
+      if(EncodedBinary != null && OpenForWrite(fileName))
       {
-       byte[] DecodedBinary = Convert.FromBase64String(EncodedBinary);
        fs.Write(DecodedBinary, 0, DecodedBinary.Length);
        result = true; 
       }
