@@ -53,14 +53,14 @@ namespace CommLib
   {
     public class BlockingQueue_Send
     {
-        private static Queue ReceiveQ = new Queue();
+        private static Queue SendQ = new Queue();
         public bool enQ(string Msg)
         {
-            lock (ReceiveQ)
+            lock (SendQ)
             {
                 try
                 {
-                    ReceiveQ.Enqueue(Msg);
+                    SendQ.Enqueue(Msg);
                     return (true);
                 }
                 catch { return (false); }
@@ -72,14 +72,14 @@ namespace CommLib
             string Msg;
             while (true)
             {
-                if (ReceiveQ.Count == 0) { Thread.Sleep(100); }
+                if (SendQ.Count == 0) { Thread.Sleep(100); }
                 else
                 {
-                    lock (ReceiveQ)
+                    lock (SendQ)
                     {
                         try
                         {
-                            Msg = (string)ReceiveQ.Dequeue();
+                            Msg = (string)SendQ.Dequeue();
                             break;
                         }
                         catch { Msg = null; break; }
@@ -92,9 +92,9 @@ namespace CommLib
         public static int size()
         {
             int s;
-            lock (ReceiveQ)
+            lock (SendQ)
             {
-                s = ReceiveQ.Count;
+                s = SendQ.Count;
             }
             return (s);
           }
@@ -339,15 +339,15 @@ namespace CommLib
 {
        public class DeadletterQ
       {
-        private static Queue ReceiveQ = new Queue();
+        private static Queue DeadQ = new Queue();
 
         public bool enQ(string Msg)
         {
-            lock (ReceiveQ)
+            lock (DeadQ)
             {
                 try
                 {
-                    ReceiveQ.Enqueue(Msg);
+                    DeadQ.Enqueue(Msg);
                     return (true);
                 }
                 catch { return (false); }
@@ -358,14 +358,14 @@ namespace CommLib
             string Msg;
             while (true)
             {
-                if (ReceiveQ.Count == 0) { Thread.Sleep(100); }
+                if (DeadQ.Count == 0) { Thread.Sleep(100); }
                 else
                 {
-                    lock (ReceiveQ)
+                    lock (DeadQ)
                     {
                         try
                         {
-                            Msg = (string)ReceiveQ.Dequeue();
+                            Msg = (string)DeadQ.Dequeue();
                             break;
                         }
                         catch { Msg = null; break; }
@@ -377,9 +377,9 @@ namespace CommLib
         public static int size()
         {
             int s;
-            lock (ReceiveQ)
+            lock (DeadQ)
             {
-                s = ReceiveQ.Count;
+                s = DeadQ.Count;
             }
             return (s);
         }
