@@ -129,8 +129,7 @@ namespace CommLib
 
           public String Extractqueue()
           {
-              string msg = BlockingQueue_Receive.deQ();
-              return (msg);
+              return BlockingQueue_Receive.deQ();
           }
       }
   }
@@ -166,10 +165,9 @@ namespace CommLib
           public void SetupChannelToServer()
           {
               Count++;
-              String coun = "Sender" + Count;
               try
               {
-                  TcpClientChannel channel = new TcpClientChannel(coun, new BinaryClientFormatterSinkProvider());
+                  TcpClientChannel channel = new TcpClientChannel("Sender" + Count, new BinaryClientFormatterSinkProvider());
                   ChannelServices.RegisterChannel(channel);
               }
               catch (Exception se)
@@ -227,8 +225,7 @@ namespace CommLib
                 string BackRemoteList = null;
                 string RemotefileRequestPath = null;
 
-                string xmltext;
-                xmltext = BlockingQueue_Send.deQ();
+                string xmltext = BlockingQueue_Send.deQ();
                 
 
                 XmlDocument doc = new XmlDocument(); 
@@ -273,9 +270,8 @@ namespace CommLib
              element.SetAttribute("RemotefileRequest", RemotefileAddress);
              element.InnerText = ContentsInnerChild;
              xdoc.AppendChild(element);
-             string ele = xdoc.OuterXml;
 
-             Activateobject(xmltext, ele,PORT,IP);
+             Activateobject(xmltext, xdoc.OuterXml,PORT,IP);
         }
 
         private void ifRemoteflag(string RemotePath, string ContentsInnerText, string xmltext,string PORT,string IP)
@@ -286,9 +282,8 @@ namespace CommLib
             element.SetAttribute("RemotePath", RemotePath);
             element.InnerText = ContentsInnerText;
             xdoc.AppendChild(element);
-            string ele = xdoc.OuterXml;
             
-            Activateobject(xmltext, ele,PORT,IP);
+            Activateobject(xmltext, xdoc.OuterXml,PORT,IP);
         }
 
         private void ifRemoteListBackFlag(string RemoteListBack, string ContentsInnerText,string xmltext,string PORT,string IP)
@@ -299,9 +294,8 @@ namespace CommLib
             element.SetAttribute("RemoteListBack", RemoteListBack);
             element.InnerText = ContentsInnerText;
             xdoc.AppendChild(element);
-            string ele = xdoc.OuterXml;
 
-            Activateobject(xmltext, ele,PORT,IP);
+            Activateobject(xmltext, xdoc.OuterXml,PORT,IP);
         }
 
         private void iffileflag(string file, string ContentsInnerText,string xmltext,string PORT,string IP)
@@ -312,24 +306,21 @@ namespace CommLib
             element.SetAttribute("filename", file);
             element.InnerText = ContentsInnerText;
             xdoc.AppendChild(element);
-            string ele = xdoc.OuterXml;
 
-            Activateobject(xmltext,ele,PORT,IP);
+            Activateobject(xmltext, xdoc.OuterXml,PORT,IP);
       
         }
 
         private void elseifforChatmessages(string ContentsInnerText,string xmltext,string PORT,string IP)
         {
-            string mess = "messagee";
             XmlDocument xdoc = new XmlDocument();
 
             XmlElement element = xdoc.CreateElement("msg");
-            element.SetAttribute("Message", mess);
+            element.SetAttribute("Message", "messagee");
             element.InnerText = ContentsInnerText;
             xdoc.AppendChild(element);
-            string ele = xdoc.OuterXml;
 
-            Activateobject(xmltext, ele,PORT,IP);
+            Activateobject(xmltext, xdoc.OuterXml,PORT,IP);
         }
       }
   }
@@ -405,7 +396,7 @@ namespace CommLib
          if (OpenForRead(fileName))
          {
              byte[] Sendbuffer = new byte[fs.Length];
-             int BytesRead = fs.Read(Sendbuffer, 0, (int)fs.Length);
+             fs.Read(Sendbuffer, 0, (int)fs.Length);
              string EncodedBinary = Convert.ToBase64String(Sendbuffer, 0,(int) fs.Length);
              fs.Close();
              return EncodedBinary;   /* our return value */
