@@ -22,8 +22,7 @@ namespace Navigator
         /// </summary>
         public void go(string path)
         {
-            XmlNodeList datalist = doc.GetElementsByTagName("Data");
-            XmlNode datanode = datalist[0];
+            XmlNode datanode = doc.GetElementsByTagName("Data")[0];
         
             XmlElement dirnd = doc.CreateElement("Directory");
             XmlElement namend = doc.CreateElement("Name");
@@ -63,8 +62,7 @@ namespace Navigator
         public string extractxml() 
         {
             //XmlDocument written in a string
-            string xmlstring = doc.OuterXml;
-            return xmlstring;
+            return doc.OuterXml;
         }
 
 

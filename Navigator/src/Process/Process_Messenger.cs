@@ -39,10 +39,9 @@ namespace Process
             //We add up the complete xml document
             doc.AppendChild(ele);
             //Complete xml document is passed back in the string.
-            string xmlstring = doc.OuterXml;
             // The output is the bare msg element with no XML declaration. Body text is escaped, so
             // "a&b" is sent as "a&amp;b".
-            return xmlstring;
+            return doc.OuterXml;
         }
 
 
@@ -74,9 +73,8 @@ namespace Process
             // its own document.
             doc.AppendChild(ele);
             //The complete document is returned as a string containing the message and all the atrributes defined for the file, IP and port
-            string xmlstring = doc.OuterXml;
             // Attributes are written in the order they were set: filename, then ip, then port.
-            return xmlstring;
+            return doc.OuterXml;
         }
 
         //This function is similar to the above but works for the requirment of handling reomte path request
@@ -86,8 +84,7 @@ namespace Process
 
         public string RemotePathEncoder(string RemotePath, string IP, string port, string IP_Source, string SourcePort)
         {   
-            string IP_portsource = null;
-            IP_portsource = IP_Source + ":" + SourcePort;
+            string IP_portsource = IP_Source + ":" + SourcePort;
 
             XmlDocument doc = new XmlDocument();
             XmlElement ele = doc.CreateElement("msg");
@@ -98,8 +95,7 @@ namespace Process
             ele.SetAttribute("RemotePath",RemotePath);
             ele.InnerText = IP_portsource;
             doc.AppendChild(ele);
-            string xmlstring = doc.OuterXml;
-            return xmlstring;
+            return doc.OuterXml;
         }
 
 
@@ -108,8 +104,7 @@ namespace Process
         //has been taken
         public string RemotefileRequestEncoder(string RemotefileAddress, string IP, string port, string IP_Source, string SourcePort)
         {
-            string IP_portsource = null;
-            IP_portsource = IP_Source + ":" + SourcePort;
+            string IP_portsource = IP_Source + ":" + SourcePort;
 
             XmlDocument doc = new XmlDocument();
             XmlElement ele = doc.CreateElement("msg");
@@ -118,9 +113,8 @@ namespace Process
             ele.SetAttribute("RemotefileRequest", RemotefileAddress);
             ele.InnerText = IP_portsource;
             doc.AppendChild(ele);
-            string xmlstring = doc.OuterXml;
 
-            return xmlstring;
+            return doc.OuterXml;
         }
 
         //This function is similar to the above but works for the requirment of RemoteListback
@@ -128,8 +122,7 @@ namespace Process
         //has been taken
         public string RemoteListBack(string List, string IP, string port, string IP_Source, string SourcePort)
         {
-            string IP_portsource = null;
-            IP_portsource = IP_Source + ":" + SourcePort;
+            string IP_portsource = IP_Source + ":" + SourcePort;
 
             XmlDocument doc = new XmlDocument();
             XmlElement ele = doc.CreateElement("msg");
@@ -140,9 +133,8 @@ namespace Process
             ele.SetAttribute("RemoteListBack", List);
             ele.InnerText =  IP_portsource;
             doc.AppendChild(ele);
-            string xmlstring = doc.OuterXml;
 
-            return xmlstring;
+            return doc.OuterXml;
         }
 
 
