@@ -16,9 +16,9 @@ namespace ExecuteCommLib{
         string p=Console.ReadLine();
         // The listener runs on a foreground thread, so the process keeps running after Main
         // returns and the message has been queued.
-        Thread understand=new Thread(new ThreadStart(e.print));
-         understand.IsBackground=false;
-         understand.Start();
+        Thread listener=new Thread(new ThreadStart(e.print));
+         listener.IsBackground=false;
+         listener.Start();
          System.Console.WriteLine("file or message");
         string msg_type=Console.ReadLine();
         if(msg_type=="file"){
@@ -37,9 +37,9 @@ namespace ExecuteCommLib{
         }
          if(msg_type=="message"){
            System.Console.WriteLine("enter the message");
-          string str_file=Console.ReadLine();
+          string str_msg=Console.ReadLine();
         
-         string hdrmsg=new Process.Process_Messenger().Xmlencoder(str_file,"localhost",p);
+         string hdrmsg=new Process.Process_Messenger().Xmlencoder(str_msg,"localhost",p);
           CommLib.Sender S=new CommLib.Sender();
           S.EnqSendQ(hdrmsg);
           S.StartSendingThread();
@@ -51,11 +51,11 @@ namespace ExecuteCommLib{
     // goes to the same file path, so the file holds the latest file received.
     while(true)
     {
-    var x=R.Extractqueue();
+    var msg=R.Extractqueue();
     var file_path="C:\\demo\\test.txt";
-    System.Console.WriteLine(x);
+    System.Console.WriteLine(msg);
     System.Xml.XmlDocument doc=new System.Xml.XmlDocument();
-    doc.LoadXml(x);
+    doc.LoadXml(msg);
     if(doc.DocumentElement.HasAttribute("filename")){
     CommLib.FileEncoder fe=new CommLib.FileEncoder();
           fe.WriteFile(file_path,doc.DocumentElement.InnerText);
