@@ -4,7 +4,7 @@
   This module Provides browser for the client application.
   Public Interface
   ================
- Test.maketreeview(H); new window to popoup with all files on selected machine to retreive requested file
+ HelpForm.maketreeview(H); new window to popoup with all files on selected machine to retreive requested file
  */
 using System;
 using System.Drawing;
@@ -86,7 +86,6 @@ namespace treeview
 
     }
 
-    [STAThread]
     private void TreeDis_AfterSelect(object sender, System.Windows.Forms.TreeViewEventArgs e)
     {
 
